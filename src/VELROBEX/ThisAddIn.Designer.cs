@@ -154,4 +154,19 @@ namespace VELROBEX
             base.OnShutdown();
         }
     }
+
+    internal sealed partial class Globals
+    {
+        private static ThisAddIn _ThisAddIn;
+
+        private static ThisRibbonCollection _ThisRibbonCollection;
+    }
+
+    internal sealed partial class ThisRibbonCollection : Microsoft.Office.Tools.Ribbon.RibbonCollectionBase
+    {
+        internal ThisRibbonCollection(Microsoft.Office.Tools.Ribbon.RibbonFactory factory)
+            : base(factory)
+        {
+        }
+    }
 }

@@ -358,11 +358,12 @@ namespace VELROBEX
                                             {
                                                 try
                                                 {
-                                                    iter.SlideShowSettings.Run();
+                                                    // Counted as started by command before Run, so that SlideShowBegin, raised in Run, records it.
                                                     lock (presByStart)
                                                     {
                                                         presByStart.AppendOrIgnorecase(filename);
                                                     }
+                                                    iter.SlideShowSettings.Run();
                                                     base_open = true;
                                                 }
                                                 catch (Exception ex)
@@ -521,6 +522,7 @@ namespace VELROBEX
                         {
                             int next = (this.lastMonitor + 1) % presByStart.Count();
                             String lastMonitorFile = presByStart.ElementAt(next);
+                            this.lastMonitor = next;
                             PowerPoint.SlideShowWindow msgSlide = null;
                             try
                             {
@@ -593,8 +595,10 @@ namespace VELROBEX
             if (!shouldUpdate) return;
             lock (preList)
             {
-                if (preList.Where(x => { return x.fullname == Wn.Presentation.FullName; }).FirstOrDefault() != null)
+                PreInfo item = preList.Where(x => { return x.fullname == Wn.Presentation.FullName; }).FirstOrDefault();
+                if (item != null && item.last != Wn.View.CurrentShowPosition)
                 {
+                    item.last = Wn.View.CurrentShowPosition;
                     exe = true;
                 }
             }
@@ -677,6 +681,25 @@ namespace VELROBEX
                 }
             }
             cur_logger.Debug("in Application_SlideShowBegin end");
+        }
+        private void ThisAddIn_Startup(object sender, System.EventArgs e)
+        {
+            Application.AfterPresentationOpen += Application_AfterPresentationOpen;
+            Application.AfterNewPresentation += Application_AfterNewPresentation;
+            Application.ProtectedViewWindowOpen += Application_ProtectedViewWindowOpen;
+            Application.ProtectedViewWindowBeforeClose += Application_ProtectedViewWindowBeforeClose;
+            Application.PresentationBeforeSave += Application_PresentationBeforeSave;
+            Application.PresentationSave += Application_PresentationSave;
+            Application.PresentationBeforeClose += Application_PresentationBeforeClose;
+            Application.PresentationClose += Application_PresentationClose;
+            Application.PresentationCloseFinal += Application_PresentationCloseFinal;
+            Application.WindowActivate += Application_WindowActivate;
+            Application.SlideShowBegin += Application_SlideShowBegin;
+            Application.SlideShowNextBuild += Application_SlideShowNextBuild;
+            Application.SlideShowEnd += Application_SlideShowEnd;
+            listen.onRecvedJsonCommand += Listen_onRecvedCommand;
+            monitorPenTimer.Elapsed += MonitorPenTimer_Elapsed;
+            monitorPenTimer.Start();
         }
         private void ThisAddIn_Shutdown(object sender, System.EventArgs e)
         {

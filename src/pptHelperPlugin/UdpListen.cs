@@ -9,7 +9,7 @@ using System.Text;
 namespace  pptHelperPlugin
 {
     /// <summary>
-    /// Receives on loopback port 23333 and broadcasts replies to port 23333.
+    /// Receives on loopback port 23333 and sends replies to port 23333 of the ReplyAddress setting.
     /// </summary>
     public class UdpListen : IMessageSender
     {
@@ -55,7 +55,7 @@ namespace  pptHelperPlugin
                     // Uses the system ANSI code page in both directions, so peers must encode the
                     // same way.
                     byte[] buffer = Encoding.Default.GetBytes(commmand);
-                    c.Send(buffer, buffer.Length, "255.255.255.255", 23333);
+                    c.Send(buffer, buffer.Length, VELROBEX.Properties.Settings.Default.ReplyAddress, 23333);
                 }
             }
             catch (Exception ex)

@@ -12,5 +12,14 @@ namespace VELROBEX.Properties {
                 return defaultInstance;
             }
         }
+        
+        [global::System.Configuration.ApplicationScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("255.255.255.255")]
+        public string ReplyAddress {
+            get {
+                return ((string)(this["ReplyAddress"]));
+            }
+        }
     }
 }
