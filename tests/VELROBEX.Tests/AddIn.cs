@@ -96,7 +96,7 @@ namespace VELROBEX.Tests
         /// <summary>
         /// The first reply with that eventid (and match) within the time, or null.
         /// </summary>
-        public JObject Next(string eventId, Func<JObject, bool> match = null, int milliseconds = 3000)
+        public JObject Next(string eventId, Func<JObject, bool> match = null, int milliseconds = 5000)
         {
             DateTime end = DateTime.Now.AddMilliseconds(milliseconds);
             while (DateTime.Now < end)

@@ -124,11 +124,16 @@ namespace VELROBEX.Tests
                 int[] handles = { companion.Play(first), companion.Play(second) };
                 companion.Send("ID_ITEM_STROKE_SMOOTH", handles[0], new { colorR = 255, colorG = 16, colorB = 1 });
                 companion.Send("ID_ITEM_STROKE_SMOOTH", handles[1], new { colorR = 1, colorG = 2, colorB = 3 });
-                JObject reply = companion.Expect("ID_INNER_PEN_CHANGED", r => (int)r["handle"] == handles[0] && (int)r["property"]["colorR"] == 255);
-                Assert.Equal(2, (int)reply["property"]["penType"]);
-                Assert.Equal(16, (int)reply["property"]["colorG"]);
-                Assert.Equal(1, (int)reply["property"]["colorB"]);
-                companion.Expect("ID_INNER_PEN_CHANGED", r => (int)r["handle"] == handles[1] && (int)r["property"]["colorB"] == 3);
+                JObject firstReply = null, secondReply = null;
+                companion.Expect("ID_INNER_PEN_CHANGED", r =>
+                {
+                    firstReply = (int)r["handle"] == handles[0] && (int)r["property"]["colorR"] == 255 ? r : firstReply;
+                    secondReply = (int)r["handle"] == handles[1] && (int)r["property"]["colorB"] == 3 ? r : secondReply;
+                    return firstReply != null && secondReply != null;
+                });
+                Assert.Equal(2, (int)firstReply["property"]["penType"]);
+                Assert.Equal(16, (int)firstReply["property"]["colorG"]);
+                Assert.Equal(1, (int)firstReply["property"]["colorB"]);
 
                 // Recorded: the same pen is not reported again; a pointer type that is no pen is not reported.
                 Assert.Null(companion.Next("ID_INNER_PEN_CHANGED", r => (int)r["handle"] == handles[0], 1500));
