@@ -58,13 +58,13 @@ namespace Microsoft.Office.Interop.PowerPoint
         public event ProtectedViewWindowEventHandler ProtectedViewWindowOpen;
 #pragma warning disable CS0067 // no action of this host raises these two
         public event ProtectedViewWindowCancelEventHandler ProtectedViewWindowBeforeClose;
+        public event WindowActivateEventHandler WindowActivate;
+#pragma warning restore CS0067
         public event PresentationCancelEventHandler PresentationBeforeSave;
         public event PresentationEventHandler PresentationSave;
         public event PresentationCancelEventHandler PresentationBeforeClose;
         public event PresentationEventHandler PresentationClose;
         public event PresentationEventHandler PresentationCloseFinal;
-        public event WindowActivateEventHandler WindowActivate;
-#pragma warning restore CS0067
         public event SlideShowWindowEventHandler SlideShowBegin;
         public event SlideShowWindowEventHandler SlideShowNextBuild;
         public event PresentationEventHandler SlideShowEnd;
