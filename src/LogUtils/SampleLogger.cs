@@ -35,7 +35,15 @@ namespace LogUtils
         {
             int next = 0;
             string message = Regex.Replace(format, @"\{\}", m => next < args.Length ? Convert.ToString(args[next++]) : m.Value);
-            Console.Error.WriteLine("{0:yyyy-MM-dd HH:mm:ss.fff} {1} {2} {3}", DateTime.Now, level, name, message);
+            try
+            {
+                Console.Error.WriteLine("{0:yyyy-MM-dd HH:mm:ss.fff} {1} {2} {3}", DateTime.Now, level, name, message);
+            }
+            catch (Exception)
+            {
+                // A log line that can't be written (standard error closed at exit, say) is dropped:
+                // one of the callers is a finalizer, where an exception would end the process.
+            }
         }
     }
 }

@@ -62,6 +62,19 @@ namespace VELROBEX.Tests
             string[] lines = captured.ToString().Split(new[] { Environment.NewLine }, StringSplitOptions.RemoveEmptyEntries);
             Assert.Contains(lines, l => l.EndsWith(" INFO Probe a 1 b x c {}"));
             Assert.Contains(lines, l => l.EndsWith(" ERROR Probe {\"json\":{}}"));
+
+            // A standard error that can no longer be written, as at process exit: the line is dropped.
+            MemoryStream stream = new MemoryStream();
+            Console.SetError(new StreamWriter(stream) { AutoFlush = true });
+            stream.Close();
+            try
+            {
+                new SampleLogger("Probe").Info("from a finalizer");
+            }
+            finally
+            {
+                Console.SetError(error);
+            }
         }
     }
 }
