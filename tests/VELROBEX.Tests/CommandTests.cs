@@ -131,7 +131,8 @@ namespace VELROBEX.Tests
                 companion.Send("ID_ITEM_STROKE_SELECT", handle);
                 companion.Expect("ID_INNER_PEN_CHANGED", r => (int)r["handle"] == handle && (int)r["property"]["penType"] == 1);
 
-                companion.Send("ID_SLIDE_NEXT", handle);
+                // GOTO runs on the task queue, after the pen monitor has recorded its last report.
+                companion.Send("ID_SLIDE_GOTO", handle, new { @goto = 2 });
                 companion.Expect("ID_PAGE_INFO");
                 View(handle).PointerType = PpSlideShowPointerType.ppSlideShowPointerPen;
                 companion.Expect("ID_INNER_PEN_CHANGED", r => (int)r["handle"] == handle && (int)r["property"]["penType"] == 2);
