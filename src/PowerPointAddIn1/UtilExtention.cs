@@ -84,13 +84,13 @@ namespace PowerPointAddIn1
             {
                 byte[] content = File.ReadAllBytes(filename);
                 var md5 = MD5.Create();
-                result = Encoding.UTF8.GetString(md5.ComputeHash(content));
+                result = md5.ComputeHash(content).ToHexString();
             }
             catch (Exception)
             {
                 byte[] content = Encoding.UTF8.GetBytes(filename);
                 var md5 = MD5.Create();
-                result = Encoding.UTF8.GetString(md5.ComputeHash(content));
+                result = md5.ComputeHash(content).ToHexString();
             }
             return result;
         }

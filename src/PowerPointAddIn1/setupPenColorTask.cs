@@ -1,6 +1,7 @@
 using Microsoft.Office.Core;
 using Microsoft.Office.Interop.PowerPoint;
 using pptHelperPlugin;
+using System;
 using TaskQueueDemo;
 
 namespace PowerPointAddIn1
@@ -18,11 +19,17 @@ namespace PowerPointAddIn1
         protected override void PerformTask(object param)
         {
             // rgb uses Office packing, with red in the low byte. The colour is written only when
-            // it differs from the current one.
-            if (slide.View.PointerColor.RGB != rgb)
+            // it differs from the current one. Any COM error is swallowed, so base.PerformTask
+            // still raises Finished.
+            try
             {
-                slide.View.PointerColor.RGB = rgb;
+                if (slide.View.PointerColor.RGB != rgb)
+                {
+                    slide.View.PointerColor.RGB = rgb;
+                }
             }
+            catch (Exception)
+            { }
             base.PerformTask(param);
         }
 

@@ -109,7 +109,7 @@ namespace TaskQueueDemo
         {
             OnAddLog("User aborted " + TaskName);
             IsAborting = true;
-            if (thread != null && thread.Join(1000))
+            if (thread != null && !thread.Join(1000))
             {
                 thread.Abort();
             }

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Threading;
 
 namespace TaskQueueDemo
 {
@@ -17,7 +18,7 @@ namespace TaskQueueDemo
             {
                 if (instance == null)
                 {
-                    instance = new TaskQueueTable();
+                    Interlocked.CompareExchange(ref instance, new TaskQueueTable(), null);
                 }
                 return instance;
             }

@@ -51,7 +51,14 @@ namespace VELROBEX
             {
                 if (Directory.Exists(iter))
                 {
-                    Directory.Delete(iter, true);
+                    try
+                    {
+                        Directory.Delete(iter, true);
+                    }
+                    catch (Exception ex)
+                    {
+                        cur_logger.Error(ex.ToString());
+                    }
                 }
             }
             cur_logger.Info("In ~ThisAddIn ...... the plugin will exit!");
@@ -190,7 +197,7 @@ namespace VELROBEX
                             item["to"] = "ID_APP_DRAVINOR"; //接收实体二维码接收者标识根据information对应的标识
                             JObject property = new JObject();
                             property["file"] = msgSlide.Presentation.FullName.GetBase64();
-                            property["md5"] = msgSlide.Presentation.FullName.GetMd5().GetBase64();
+                            property["md5"] = msgSlide.Presentation.FullName.GetMd5().toHex();
                             property["total"] = msgSlide.Presentation.Slides.Count;
                             item["property"] = property;
                             listen.sendCommand(item);
@@ -235,11 +242,12 @@ namespace VELROBEX
                             }
                             lock (this.image_dirs)
                             {
+                                // Only a folder made here is deleted with the add-in.
                                 if (!Directory.Exists(toDict))
                                 {
                                     Directory.CreateDirectory(toDict);
+                                    image_dirs.AppendOrIgnorecase(toDict);
                                 }
-                                image_dirs.AppendOrIgnorecase(toDict);
                             }
 
                             for (int i = fromIndex; i <= toIndex; i++)
@@ -547,9 +555,12 @@ namespace VELROBEX
                                 MonitorPenTypeColorTask task = new MonitorPenTypeColorTask();
                                 task.sender = this.listen;
                                 task.msgSlide = msgSlide;
-                                PreInfo res = preList.Where(x => { return x.fullname == lastMonitorFile; }).First();
-                                task.last = res.pen;
-                                task.rgb = res.rgb;
+                                lock (preList)
+                                {
+                                    PreInfo res = preList.Where(x => { return x.fullname == lastMonitorFile; }).First();
+                                    task.last = res.pen;
+                                    task.rgb = res.rgb;
+                                }
                                 task.SlidePenColorChangedEvent += MonitorTask_SlidePenColorChangedEvent;
                                 queue.AddTask(task);
                             }
@@ -663,7 +674,11 @@ namespace VELROBEX
         private void Application_SlideShowBegin(PowerPoint.SlideShowWindow Wn)
         {
             cur_logger.Debug("in Application_SlideShowBegin");
-            int count = presByStart.Where(x => { return x == Wn.Presentation.FullName; }).Count();
+            int count = 0;
+            lock (presByStart)
+            {
+                count = presByStart.Where(x => { return x == Wn.Presentation.FullName; }).Count();
+            }
             cur_logger.Info("Application_SlideShowBegin::count: {} ", count);
             if (count > 0)
             {

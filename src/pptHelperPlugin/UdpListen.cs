@@ -69,7 +69,19 @@ namespace  pptHelperPlugin
             UdpClient udp = (UdpClient)ar.AsyncState;
             // EndReceive overwrites this with the sender's endpoint.
             IPEndPoint point = new IPEndPoint(IPAddress.Loopback, 2333);
-            byte[] buffer = udp.EndReceive(ar, ref point);
+            byte[] buffer;
+            try
+            {
+                buffer = udp.EndReceive(ar, ref point);
+            }
+            catch (SocketException ex)
+            {
+                // E.g. a report that an earlier send was not delivered: logged, and the receive is
+                // re-armed.
+                cur_logger.Error(ex.ToString());
+                udp.BeginReceive(new AsyncCallback(recvCommand), c);
+                return;
+            }
             string str = Encoding.Default.GetString(buffer);
             cur_logger.Info("recv command: " + str);
             // Every datagram goes to both handlers. A JSON parse error or a handler exception is

@@ -142,6 +142,7 @@ namespace Microsoft.Office.Interop.PowerPoint
         internal void End(SlideShowWindow window)
         {
             SlideShowWindows.Remove(window);
+            window.closed = true;
             Console.WriteLine("Slide show of {0} ended", window.Presentation.FullName);
             SlideShowEnd?.Invoke(window.Presentation);
         }
@@ -337,18 +338,34 @@ namespace Microsoft.Office.Interop.PowerPoint
 
     public class SlideShowWindow
     {
+        private readonly SlideShowView view;
+        internal bool closed;
+
         internal SlideShowWindow(Application app, Presentation pres, int hwnd)
         {
             Presentation = pres;
             HWND = hwnd;
-            View = new SlideShowView(app, this);
+            view = new SlideShowView(app, this);
         }
 
         public int HWND { get; private set; }
 
         public Presentation Presentation { get; private set; }
 
-        public SlideShowView View { get; private set; }
+        /// <summary>
+        /// Fails once the show has ended, as a call on a closed PowerPoint window does.
+        /// </summary>
+        public SlideShowView View
+        {
+            get
+            {
+                if (closed)
+                {
+                    throw new System.Runtime.InteropServices.COMException("The slide show window has closed.");
+                }
+                return view;
+            }
+        }
 
         public void Activate()
         {

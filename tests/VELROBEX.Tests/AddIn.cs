@@ -23,6 +23,7 @@ namespace VELROBEX.Tests
     {
         public static readonly Application App = new Application();
         public static readonly string Folder = Path.Combine(Path.GetTempPath(), "velrobex-tests-" + Guid.NewGuid().ToString("N"));
+        public static readonly ThisAddIn Loaded;
 
         static AddIn()
         {
@@ -32,7 +33,7 @@ namespace VELROBEX.Tests
             ApplicationSettingsBase settings = (ApplicationSettingsBase)typeof(ThisAddIn).Assembly.GetType("VELROBEX.Properties.Settings").GetProperty("Default").GetValue(null);
             settings["ReplyAddress"] = section.Settings.Get("ReplyAddress").Value.ValueXml.InnerText;
             Directory.CreateDirectory(Folder);
-            POWERPNT.Host.Load(typeof(ThisAddIn).Assembly.Location, App);
+            Loaded = (ThisAddIn)POWERPNT.Host.Load(typeof(ThisAddIn).Assembly.Location, App);
         }
 
         /// <summary>

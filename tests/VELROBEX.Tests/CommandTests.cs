@@ -1,8 +1,12 @@
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
+using System.Threading;
 using Microsoft.Office.Interop.PowerPoint;
 using Newtonsoft.Json.Linq;
 using PowerPointAddIn1;
+using TaskQueueDemo;
 using Xunit;
 
 namespace VELROBEX.Tests
@@ -82,7 +86,7 @@ namespace VELROBEX.Tests
                 companion.Send("ID_FILE_INFO", handle);
                 JObject reply = companion.Expect("ID_FILE_INFO", r => r["handle"] != null);
                 Assert.Equal(path, ((string)reply["property"]["file"]).fromBase64());
-                Assert.Equal(path.GetMd5().GetBase64(), (string)reply["property"]["md5"]);
+                Assert.Equal(path.GetMd5().toHex(), (string)reply["property"]["md5"]);
                 Assert.Equal(3, (int)reply["property"]["total"]);
 
                 companion.Send("ID_GET_SLIDE_SIZE", handle);
@@ -139,7 +143,17 @@ namespace VELROBEX.Tests
                 companion.Send("ID_ITEM_DELETE_STROKES", handle);
                 companion.Expect("ID_INNER_PEN_CHANGED", r => (int)r["handle"] == handle && (int)r["property"]["penType"] == 1);
                 Assert.Equal(2, View(handle).CurrentShowPosition);
+
+                // The show ends before its queued colour task runs: the task fails quietly, and the queue goes on.
+                TaskQueue queue = TaskQueueTable.Instance.GetTaskQueue("pptPlugin");
+                ManualResetEvent release = new ManualResetEvent(false), after = new ManualResetEvent(false);
+                queue.AddTask(new TaskQueueTests.Step(p => release.WaitOne(5000)));
+                companion.Send("ID_ITEM_STROKE_SMOOTH", handle, new { colorR = 1, colorG = 2, colorB = 3 });
                 companion.Send("ID_EXIT_PPTPLAY", handle);
+                companion.Expect("ID_EXIT_PPTPLAY");
+                queue.AddTask(new TaskQueueTests.Step(p => after.Set()));
+                release.Set();
+                Assert.True(after.WaitOne(5000));
             }
         }
 
@@ -165,6 +179,14 @@ namespace VELROBEX.Tests
 
                 companion.Send("IDR_HH_FILE_EXPORT", handle, new { exportpath = exportPath, md5 = "m5", type = "nosuchformat", width = 32, height = 24, @from = 1, to = 1 });
                 Assert.Equal(0, (int)companion.Expect("IDR_HH_FILE_EXPORT")["status"]);
+
+                // A folder that was there before is used, but only the one made here goes with the add-in.
+                Directory.CreateDirectory(Path.Combine(exportPath, "kept"));
+                companion.Send("IDR_HH_FILE_EXPORT", handle, new { exportpath = exportPath, md5 = "kept", type = "png", width = 32, height = 24, @from = 1, to = 1 });
+                Assert.Equal(1, (int)companion.Expect("IDR_HH_FILE_EXPORT")["status"]);
+                List<string> deleted = (List<string>)typeof(ThisAddIn).GetField("image_dirs", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(AddIn.Loaded);
+                Assert.Contains(deleted, d => d.EndsWith("m5"));
+                Assert.DoesNotContain(deleted, d => d.EndsWith("kept"));
                 companion.Send("ID_EXIT_PPTPLAY", handle);
             }
         }

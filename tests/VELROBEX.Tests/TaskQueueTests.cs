@@ -8,7 +8,7 @@ namespace VELROBEX.Tests
 {
     public class TaskQueueTests
     {
-        private class Step : Task
+        internal class Step : Task
         {
             private readonly Action<object> body;
 
@@ -63,10 +63,10 @@ namespace VELROBEX.Tests
         {
             TaskQueue queue = new TaskQueue();
             ManualResetEvent release = new ManualResetEvent(false);
-            bool secondRan = false;
+            bool firstWentOn = false, secondRan = false;
             int finished = 0;
             queue.Finished += (s, e) => finished++;
-            queue.AddTask(new Step(p => release.WaitOne(5000)));
+            queue.AddTask(new Step(p => { release.WaitOne(5000); firstWentOn = true; }));
             queue.AddTask(new Step(p => secondRan = true));
             Assert.True(queue.IsRunning);
             queue.Abort();
@@ -74,6 +74,8 @@ namespace VELROBEX.Tests
             Assert.Equal(1, finished);
             release.Set();
             Thread.Sleep(200);
+            // The task still running after a second was aborted.
+            Assert.False(firstWentOn);
             Assert.False(secondRan);
         }
 

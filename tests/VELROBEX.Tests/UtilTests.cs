@@ -36,6 +36,7 @@ namespace VELROBEX.Tests
 
             string first = AddIn.MakePptx(1), copy = first + ".copy", other = AddIn.MakePptx(2);
             File.Copy(first, copy);
+            Assert.Equal(File.ReadAllBytes(first).GetMd5().ToHexString(), first.GetMd5());
             Assert.Equal(first.GetMd5(), copy.GetMd5());
             Assert.NotEqual(first.GetMd5(), other.GetMd5());
             // A file that cannot be read hashes its name instead.
