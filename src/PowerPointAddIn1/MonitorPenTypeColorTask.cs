@@ -34,29 +34,28 @@ namespace PowerPointAddIn1
                     if (penType.Contains((int)msgSlide.View.PointerType))
                     {
                         #region sent penType
-                        JObject JjJ = new JObject();
+                        JObject reply = new JObject();
                         {
-                            JjJ["handle"] = msgSlide.HWND;
-                            JjJ["scenario"] = "ID_SCENARIO_HITEBRIDG_PPT";
-                            JjJ["eventid"] = "ID_INNER_PEN_CHANGED";
-                            JjJ["from"] = "ID_APP_ASSISTANT_PLUGIN";
-                            JjJ["to"] = "ID_APP_DRAVINOR";
+                            reply["handle"] = msgSlide.HWND;
+                            reply["scenario"] = "ID_SCENARIO_HITEBRIDG_PPT";
+                            reply["eventid"] = "ID_INNER_PEN_CHANGED";
+                            reply["from"] = "ID_APP_ASSISTANT_PLUGIN";
+                            reply["to"] = "ID_APP_DRAVINOR";
 
                             JObject colorVal = new JObject();
                             {
                                 colorVal["penType"] = (int)msgSlide.View.PointerType;
-                                // Office packs RGB with red in the low byte, so r here holds blue
-                                // and b holds red. The swap below sends each channel under its
-                                // right name: 0x0000FF sends colorR 255.
-                                int r = (msgSlide.View.PointerColor.RGB & 0xff0000) >> 16;
+                                // Office packs RGB with red in the low byte: 0x0000FF sends
+                                // colorR 255.
+                                int b = (msgSlide.View.PointerColor.RGB & 0xff0000) >> 16;
                                 int g = (msgSlide.View.PointerColor.RGB & 0x00ff00) >> 8;
-                                int b = (msgSlide.View.PointerColor.RGB & 0x0000ff);
-                                colorVal["colorR"] = b;
+                                int r = (msgSlide.View.PointerColor.RGB & 0x0000ff);
+                                colorVal["colorR"] = r;
                                 colorVal["colorG"] = g;
-                                colorVal["colorB"] = r;
+                                colorVal["colorB"] = b;
                             }
-                            JjJ["property"] = colorVal;
-                            sender.sendCommand(JjJ);
+                            reply["property"] = colorVal;
+                            sender.sendCommand(reply);
 
                             // The event gets the packed value, not the split channels.
                             SlidePenColorChangedEvent?.Invoke(msgSlide.Presentation.FullName, msgSlide.View.PointerType, msgSlide.View.PointerColor.RGB);

@@ -234,19 +234,19 @@ namespace VELROBEX
                             int fromIndex = property["from"].ToObject<int>();
                             int toIndex = property["to"].ToObject<int>();
                             exportpath = exportpath.Replace("/", "\\");
-                            String toDict = Path.Combine(exportpath, md5);
-                            if (!IsSubFolderOf(exportpath, toDict))
+                            String toDir = Path.Combine(exportpath, md5);
+                            if (!IsSubFolderOf(exportpath, toDir))
                             {
-                                cur_logger.Error("IDR_HH_FILE_EXPORT: invalid export folder: {}", toDict);
+                                cur_logger.Error("IDR_HH_FILE_EXPORT: invalid export folder: {}", toDir);
                                 break;
                             }
                             lock (this.image_dirs)
                             {
                                 // Only a folder made here is deleted with the add-in.
-                                if (!Directory.Exists(toDict))
+                                if (!Directory.Exists(toDir))
                                 {
-                                    Directory.CreateDirectory(toDict);
-                                    image_dirs.AppendOrIgnorecase(toDict);
+                                    Directory.CreateDirectory(toDir);
+                                    image_dirs.AppendOrIgnorecase(toDir);
                                 }
                             }
 
@@ -257,7 +257,7 @@ namespace VELROBEX
                                     pptHelperPlugin.task.ExportSlideThubnailTask task = new pptHelperPlugin.task.ExportSlideThubnailTask();
                                     task.sender = this.listen;
                                     task.hwnd = handle;
-                                    task.path = toDict;
+                                    task.path = toDir;
                                     task.ext = type;
                                     task.width = width;
                                     task.height = height;
@@ -596,7 +596,7 @@ namespace VELROBEX
         */
         private void Application_SlideShowNextBuild(PowerPoint.SlideShowWindow Wn)
         {
-            bool exe = false;
+            bool changed = false;
             bool shouldUpdate = false;
             lock (presByStart)
             {
@@ -610,11 +610,11 @@ namespace VELROBEX
                 if (item != null && item.last != Wn.View.CurrentShowPosition)
                 {
                     item.last = Wn.View.CurrentShowPosition;
-                    exe = true;
+                    changed = true;
                 }
             }
-            cur_logger.Info("Application_SlideShowNextBuild::isChanged: {}", exe);
-            if (exe)
+            cur_logger.Info("Application_SlideShowNextBuild::isChanged: {}", changed);
+            if (changed)
             {
                 try
                 {

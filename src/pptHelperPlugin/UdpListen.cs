@@ -19,7 +19,7 @@ namespace  pptHelperPlugin
         public delegate void recvdStringCommand(string command);
         public event recvdStringCommand onRecvedStringCommand;
 
-        private UdpClient c = new UdpClient();
+        private UdpClient client = new UdpClient();
         private readonly LogUtils.SampleLogger cur_logger = new LogUtils.SampleLogger(nameof(UdpListen));
         public UdpListen()
         {
@@ -28,10 +28,10 @@ namespace  pptHelperPlugin
             // ReuseAddress lets another socket bind the same port.
             socket.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, true);
             socket.Bind(recvPoint);
-            c.Client = socket;
+            client.Client = socket;
 
             // Each callback re-arms the receive after handling its datagram.
-            c.BeginReceive(new AsyncCallback(recvCommand), c);
+            client.BeginReceive(new AsyncCallback(recvCommand), client);
             cur_logger.Info("UdpListen(). EndPoint: {}", recvPoint);
         }
 
@@ -43,19 +43,19 @@ namespace  pptHelperPlugin
             }
         }
 
-        public void sendCommand(string commmand)
+        public void sendCommand(string command)
         {
-            cur_logger.Info("sendCommand: " + commmand);
+            cur_logger.Info("sendCommand: " + command);
             try
             {
                 // Tasks send from their own threads, and the lock keeps sends on the shared client
                 // one at a time.
-                lock (c)
+                lock (client)
                 {
                     // Uses the system ANSI code page in both directions, so peers must encode the
                     // same way.
-                    byte[] buffer = Encoding.Default.GetBytes(commmand);
-                    c.Send(buffer, buffer.Length, VELROBEX.Properties.Settings.Default.ReplyAddress, 23333);
+                    byte[] buffer = Encoding.Default.GetBytes(command);
+                    client.Send(buffer, buffer.Length, VELROBEX.Properties.Settings.Default.ReplyAddress, 23333);
                 }
             }
             catch (Exception ex)
@@ -79,7 +79,7 @@ namespace  pptHelperPlugin
                 // E.g. a report that an earlier send was not delivered: logged, and the receive is
                 // re-armed.
                 cur_logger.Error(ex.ToString());
-                udp.BeginReceive(new AsyncCallback(recvCommand), c);
+                udp.BeginReceive(new AsyncCallback(recvCommand), client);
                 return;
             }
             string str = Encoding.Default.GetString(buffer);
@@ -88,8 +88,8 @@ namespace  pptHelperPlugin
             // logged and does not stop the string handler.
             try
             {
-                JObject JjJ = JsonConvert.DeserializeObject<JObject>(str);
-                onRecvedJsonCommand?.Invoke(JjJ);
+                JObject command = JsonConvert.DeserializeObject<JObject>(str);
+                onRecvedJsonCommand?.Invoke(command);
             }
             catch (Exception ex)
             {
@@ -105,7 +105,7 @@ namespace  pptHelperPlugin
                 cur_logger.Error(ex.ToString());
             }
             // Re-arms the receive for the next datagram.
-            udp.BeginReceive(new AsyncCallback(recvCommand), c);
+            udp.BeginReceive(new AsyncCallback(recvCommand), client);
         }
     }
 }

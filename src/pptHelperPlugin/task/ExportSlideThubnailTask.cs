@@ -39,18 +39,18 @@ namespace pptHelperPlugin.task
                 flag = false;
             }
 
-            JObject JjJ = new JObject();
+            JObject reply = new JObject();
             {
-                JjJ["handle"] = hwnd;
-                JjJ["scenario"] = "ID_SCENARIO_HITEBRIDG_PPT";
-                JjJ["eventid"] = "IDR_HH_FILE_EXPORT";
-                JjJ["from"] = "ID_APP_ASSISTANT_PLUGIN";
-                JjJ["to"] = "ID_APP_DRAVINOR";
-                JjJ["filepath"] = fullname;
-                JjJ["index"] = index;
-                JjJ["status"] = flag ? 1 : 0;
+                reply["handle"] = hwnd;
+                reply["scenario"] = "ID_SCENARIO_HITEBRIDG_PPT";
+                reply["eventid"] = "IDR_HH_FILE_EXPORT";
+                reply["from"] = "ID_APP_ASSISTANT_PLUGIN";
+                reply["to"] = "ID_APP_DRAVINOR";
+                reply["filepath"] = fullname;
+                reply["index"] = index;
+                reply["status"] = flag ? 1 : 0;
 
-                sender.sendCommand(JjJ);
+                sender.sendCommand(reply);
             }
             // Must stay last: base raises Finished, which starts the next queued task.
             base.PerformTask(param);
