@@ -21,7 +21,12 @@ namespace PowerPointAddIn1
 
         public delegate void OnSlidePenColorChanged(string fullname, PpSlideShowPointerType pen, int rgb);
         public event OnSlidePenColorChanged SlidePenColorChangedEvent;
-        public List<int> penType = new List<int>() { 1, 2, 5 };
+        public List<int> penType = new List<int>()
+        {
+            (int)PpSlideShowPointerType.ppSlideShowPointerArrow,
+            (int)PpSlideShowPointerType.ppSlideShowPointerPen,
+            (int)PpSlideShowPointerType.ppSlideShowPointerEraser
+        };
 
         protected override void PerformTask(object param)
         {
