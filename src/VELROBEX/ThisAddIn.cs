@@ -166,7 +166,7 @@ namespace VELROBEX
                 cur_logger.Error("PowerPoint.SlideShowWindow error: {}", e.ToString());
             }
 
-            bool isContain = false; ;
+            bool isContain = false;
             lock (presByStart)
             {
                 if (msgSlide != null)
@@ -453,9 +453,7 @@ namespace VELROBEX
                 PreInfo item = preList.Where(x => { return x.fullname == prepareChangeFile; }).FirstOrDefault();
                 if (item != null)
                 {
-                    int index = preList.IndexOf(item);
                     item.fullname = Pres.FullName;
-                    preList[index] = item;
                 }
 
             }
@@ -583,10 +581,8 @@ namespace VELROBEX
                 cur_logger.Info("itemIndex: {}", itemIndex);
                 if (itemIndex >= 0)
                 {
-                    PreInfo newItem = preList[itemIndex];
-                    newItem.pen = pen;
-                    newItem.rgb = rgb;
-                    preList[itemIndex] = newItem;
+                    res.pen = pen;
+                    res.rgb = rgb;
                 }
             }
             cur_logger.Debug("in MonitorTask_SlidePenColorChangedEvent end");
@@ -690,8 +686,6 @@ namespace VELROBEX
                         item.last = Wn.View.CurrentShowPosition;
                         item.pen = Wn.View.PointerType;
                         item.rgb = Wn.View.PointerColor.RGB;
-                        int index = preList.IndexOf(item);
-                        preList[index] = item;
                     }
                 }
             }
