@@ -633,7 +633,7 @@ namespace VELROBEX
             }
         }
         /*
-        当退出全玭(幻灯片放映模式/视图)幻灯片放映前发生。参数Pres。退出放映的幻灯片对象
+        当退出全屏(幻灯片放映模式/视图)幻灯片放映前发生。参数Pres。退出放映的幻灯片对象
         */
         private void Application_SlideShowEnd(PowerPoint.Presentation Pres)
         {

@@ -12,7 +12,7 @@ using Xunit;
 namespace VELROBEX.Tests
 {
     /// <summary>
-    /// Jobs B: commands from the companion and what they do in the stand-in PowerPoint.
+    /// Commands from the companion and what they do in the stand-in PowerPoint.
     /// </summary>
     public class CommandTests
     {

@@ -7,7 +7,7 @@ using Xunit;
 namespace VELROBEX.Tests
 {
     /// <summary>
-    /// Jobs A: what PowerPoint does, as a user does it in the stand-in host, reported to the companion.
+    /// What PowerPoint does, as a user does it in the stand-in host, reported to the companion.
     /// </summary>
     public class EventTests
     {
